@@ -8,7 +8,6 @@ using Microsoft.SharePoint.WebControls;
 using System.Xml.Serialization;
 using System.IO;
 using System.Web.UI.WebControls;
-using Microsoft.SharePoint.Taxonomy;
 using Microsoft.SharePoint.Utilities;
 using System.Web;
 using System.Drawing;
@@ -1349,7 +1348,7 @@ namespace DalsaBex
 												int icoheight = tileHeight - 60;
 												if (iconLayout == IconLayouts.Icon_only)
 													icoheight = tileHeight - 35;
-												lit += "<img class=AEQLimage style='" + marl + ";max-height:" + icoheight + "px' src='" + linkIcon + "'>";
+												lit += "<img class=AEQLimage" + iconSize + " style='" + marl + ";max-height:" + icoheight + "px' src='" + linkIcon + "'>";
 												hasicon = true;
 											}
 										}
