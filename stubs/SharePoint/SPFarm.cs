@@ -20,7 +20,7 @@ namespace Microsoft.SharePoint.Administration
 		SPFarm(string path)
 		{
 			this.path = path;
-			Data = XElement.Load(path);
+			Data = XDocument.Load(path, LoadOptions.PreserveWhitespace).Root;
 		}
 
 		public static SPFarm Local
@@ -45,7 +45,7 @@ namespace Microsoft.SharePoint.Administration
 
 		internal void Save()
 		{
-			Data.Save(path);
+			Data.Document.Save(path, SaveOptions.DisableFormatting);
 		}
 
 		// a user or domain group of the farm by id or login (logins match in any case)
