@@ -34,6 +34,8 @@ namespace DalsaBex.Tests
 			Assert.Contains("onClick='window.open(\"http://wiki.example/\")'", Tile(html, "Wiki"));
 			Assert.Contains("showModalDialog({url:'http://calendar.example/', title:'Calendar'", Tile(html, "Calendar"));
 			Assert.Contains("Unlinked Note", Titles(site.Get("?options=showall=1")));
+			html = site.Get("?options=popup=1%7Cpopupwidth=600%7Cpopupheight=400");
+			Assert.Contains("showModalDialog({url:'http://intranet.example/', title:'Intranet', width:'600', height:'400'", Tile(html, "Intranet"));
 		}
 
 		[Fact]
@@ -53,6 +55,9 @@ namespace DalsaBex.Tests
 			Assert.Contains("class='ms-Icon ms-Icon--News'", Tile(html, "News"));
 			Assert.Contains("color:#444", Tile(html, "News"));
 			Assert.Contains("<img class=AEQLimage width=32 ", Tile(html, "Calendar"));
+			Assert.Contains("src='/images/staff.png'", Tile(html, "Staff Portal"));
+			Assert.Contains("favicons?domain_url=http://members.example/'", Tile(html, "Members Area"));
+			Assert.Contains("class='fa fa-user'", Tile(html, "Named People"));
 			Assert.Contains("<p class=AEQLtip style='font-size:11px;line-height:12px;'>Our home page</p>", site.Get("?options=shownotes=1"));
 		}
 
@@ -181,11 +186,14 @@ namespace DalsaBex.Tests
 		[Fact]
 		public void EmbeddingModesAndPageResources()
 		{
-			Assert.Contains("window.parent.document.getElementById('AEIF_7').height=hh", site.Get("?ifr=7"));
+			string html = site.Get("?ifr=7");
+			Assert.Contains("window.parent.document.getElementById('AEIF_7').height=hh", html);
 			Assert.Contains("<font color=#c00>Evaluation Version</font>", site.Get("?wp=1"));
 			Assert.Contains("font-awesome.min.css", site.Get("").Split("</head>")[0]);
 			Assert.DoesNotContain("font-awesome", site.Get("?options=fontawesome=0").Split("</head>")[0]);
-			Assert.Contains("class=\"mine\"", site.Get("?options=wpclass=mine"));
+			html = site.Get("?options=wpclass=mine%7Ccss=.mine{color:red}");
+			Assert.Contains("class=\"mine\"", html);
+			Assert.Contains("<style>.mine{color:red} .AEQLtile:hover", html);
 			Assert.Contains("<li><b>OnPreRender</b>", site.Get("?AEtrace=1"));
 		}
 
