@@ -131,7 +131,12 @@ namespace Microsoft.SharePoint
 		// the root folder's items and folders
 		public SPListItemCollection Items
 		{
-			get { return Collect(data.Elements().Where(e => e.Name == "item" || e.Name == "folder")); }
+			get { return Collect(RootEntries); }
+		}
+
+		IEnumerable<XElement> RootEntries
+		{
+			get { return data.Elements().Where(e => e.Name == "item" || e.Name == "folder"); }
 		}
 
 		// a Recursive view's items from every folder, else the root folder's; no folders
@@ -142,7 +147,7 @@ namespace Microsoft.SharePoint
 
 		public SPListItemCollection GetItems(SPQuery query)
 		{
-			return Select(Items.Select(i => i.Data), query.Query, query.RowLimit);
+			return Select(RootEntries, query.Query, query.RowLimit);
 		}
 
 		// the items in the order of the query's OrderBy, at most rowLimit of them (0: all)
@@ -326,22 +331,22 @@ namespace Microsoft.SharePoint
 	public class SPListItem
 	{
 		SPList list;
-		internal XElement Data;
+		XElement data;
 
 		internal SPListItem(SPList list, XElement data)
 		{
 			this.list = list;
-			Data = data;
+			this.data = data;
 		}
 
 		public int ID
 		{
-			get { return (int)Data.Attribute("ID"); }
+			get { return (int)data.Attribute("ID"); }
 		}
 
 		public string Title
 		{
-			get { return (string)Data.Attribute("Title"); }
+			get { return (string)data.Attribute("Title"); }
 		}
 
 		public string Name
@@ -351,7 +356,7 @@ namespace Microsoft.SharePoint
 
 		public SPFolder Folder
 		{
-			get { return Data.Name == "folder" ? new SPFolder(Title) : null; }
+			get { return data.Name == "folder" ? new SPFolder(Title) : null; }
 		}
 
 		public SPFieldCollection Fields
@@ -364,7 +369,7 @@ namespace Microsoft.SharePoint
 		{
 			get
 			{
-				string value = (string)Data.Attribute(XmlConvert.EncodeLocalName(fieldName));
+				string value = (string)data.Attribute(XmlConvert.EncodeLocalName(fieldName));
 				if (value != null && Fields.ContainsField(fieldName) && Fields[fieldName].Type == SPFieldType.Boolean)
 				{
 					return XmlConvert.ToBoolean(value);
