@@ -358,10 +358,10 @@ namespace DalsaBex
 						notesField = sv;
 						break;
 					case "header":
-						headerText = sv;
+						headerText = (opts == _Options) ? sv : HttpUtility.HtmlEncode(sv);
 						break;
 					case "footer":
-						footerText = sv;
+						footerText = (opts == _Options) ? sv : HttpUtility.HtmlEncode(sv);
 						break;
 					case "urlcolumn":
 						urlColumn = sv;
@@ -756,7 +756,7 @@ namespace DalsaBex
 							}
 							catch (Exception ker)
 							{
-								lit += "<br>Sharepoint View not found: " + vName;
+								lit += "<br>Sharepoint View not found: " + HttpUtility.HtmlEncode(vName);
 								dmp += "<li>" + ker.Message;
 								return;
 							}
@@ -895,6 +895,7 @@ namespace DalsaBex
 									{
 										linkTitle = item[daFieldName].ToString();
 									}
+									linkTitle = HttpUtility.HtmlEncode(linkTitle);
 									if (linkTitle == "???")
 									{
 										linkTitle = "&nbsp;";
@@ -1266,15 +1267,15 @@ namespace DalsaBex
 											}
 											if (linkDialog)
 											{
-												linkClick = " onClick=\"javascript:function tdql1(){SP.UI.ModalDialog.showModalDialog({url:'" + linkURL + "', title:'" + linkTitle + "'" + windowSpecs + maxdl + cbModal + "})}tdql1();\"";
+												linkClick = " onClick=\"javascript:function tdql1(){SP.UI.ModalDialog.showModalDialog({url:'" + HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(linkURL)) + "', title:'" + HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(HttpUtility.HtmlDecode(linkTitle))) + "'" + windowSpecs + maxdl + cbModal + "})}tdql1();\"";
 											}
 											else if (linkNewWindow)
 											{
-												linkClick = " onClick='window.open(\"" + linkURL + "\")'";
+												linkClick = " onClick='window.open(\"" + HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(linkURL)) + "\")'";
 											}
 											else
 											{
-												linkClick = " onClick='window.top.location.href=\"" + linkURL + "\"'";
+												linkClick = " onClick='window.top.location.href=\"" + HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(linkURL)) + "\"'";
 											}
 										}
 										if (tileGap > 0)
@@ -1305,7 +1306,7 @@ namespace DalsaBex
 											if (trace)
 												dmp += "<br>columncheck=" + count + "|" + cols + "|" + cc;
 										}
-										lit += "<div class=AEQLtile style='z-index:1;position:relative;padding:5px;width:" + tileWidth2 + ";height:" + tileContentHeight + "px;" + iconStyle + linkStyle + "[bgimage]'" + linkClick + " title='" + linkTooltip + "'>";
+										lit += "<div class=AEQLtile style='z-index:1;position:relative;padding:5px;width:" + tileWidth2 + ";height:" + tileContentHeight + "px;" + iconStyle + HttpUtility.HtmlAttributeEncode(linkStyle) + "[bgimage]'" + linkClick + " title='" + linkTooltip + "'>";
 										bool hasicon = false;
 										string attrNotes = "";
 										if (!string.IsNullOrEmpty(linkIcon) && iconLayout != IconLayouts.none)
@@ -1339,7 +1340,7 @@ namespace DalsaBex
 											}
 											else if (linkIcon == "favicon")
 											{
-												lit += "<img src='https://s2.googleusercontent.com/s2/favicons?domain_url=" + linkURL + "' style='width:16px;height:16px;margin:0 9px 0 4px'>";
+												lit += "<img src='https://s2.googleusercontent.com/s2/favicons?domain_url=" + HttpUtility.HtmlAttributeEncode(linkURL) + "' style='width:16px;height:16px;margin:0 9px 0 4px'>";
 												hasicon = true;
 											}
 											else
@@ -1506,7 +1507,7 @@ namespace DalsaBex
 					}
 					catch (Exception exli)
 					{
-						lit = "<br>Sharepoint List not found: <b>" + listName + "</b><br>" + exli.Message;
+						lit = "<br>Sharepoint List not found: <b>" + HttpUtility.HtmlEncode(listName) + "</b><br>" + HttpUtility.HtmlEncode(exli.Message);
 						dmp += "<li>" + exli.StackTrace;
 					}
 				}
@@ -1523,7 +1524,7 @@ namespace DalsaBex
 			}
 			catch (Exception exsi)
 			{
-				lit = "<br>Site not found:" + site;
+				lit = "<br>Site not found:" + HttpUtility.HtmlEncode(site);
 				dmp += "<li>Site not found:" + exsi.Message;
 			}
 		}
@@ -1540,7 +1541,7 @@ namespace DalsaBex
 			}
 			if (isSPFx && hideWebpartIfEmpty && count == 0)
 			{
-				string ifr = System.Web.HttpContext.Current.Request.QueryString["ifr"];
+				string ifr = HttpUtility.JavaScriptStringEncode(System.Web.HttpContext.Current.Request.QueryString["ifr"]);
 				string iscr = "<script type=\"text/javascript\">\n";
 				iscr += "window.onload=function() {window.parent.document.getElementById('AEWP_" + ifr + "').style.display='none'};";
 				iscr += "</script>\n";
@@ -1594,13 +1595,13 @@ namespace DalsaBex
 			}
 			if (!string.IsNullOrEmpty(cssStyle))
 			{
-				writer.Write("<style>" + cssStyle + "</style>");
+				writer.Write("<style>" + cssStyle.Replace("<", "\\3C ") + "</style>");
 			}
 			if (isSPFx)
 			{
-				string ifr = System.Web.HttpContext.Current.Request.QueryString["ifr"];
-				string ih = System.Web.HttpContext.Current.Request.QueryString["ih"];
-				string scrtop = System.Web.HttpContext.Current.Request.QueryString["top"];
+				string ifr = HttpUtility.JavaScriptStringEncode(System.Web.HttpContext.Current.Request.QueryString["ifr"]);
+				string ih = HttpUtility.JavaScriptStringEncode(System.Web.HttpContext.Current.Request.QueryString["ih"]);
+				string scrtop = HttpUtility.JavaScriptStringEncode(System.Web.HttpContext.Current.Request.QueryString["top"]);
 				string startscr = "<script type=\"text/javascript\">\n";
 				startscr += "window.onload=function() {\n";
 				if (!string.IsNullOrEmpty(scrtop))

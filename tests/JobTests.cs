@@ -29,10 +29,11 @@ namespace DalsaBex.Tests
 		public void TilesShowLinkedItemsWithTheirClicks()
 		{
 			string html = site.Get("");
-			Assert.Equal(new[] { "Intranet", "News", "Calendar", "Wiki", "Members Area", "Staff Portal", "Named People" }, Titles(html));
+			Assert.Equal(new[] { "Intranet", "News", "Calendar", "Wiki", "Members Area", "Staff Portal", "Named People", "Alice&#39;s FAQ" }, Titles(html));
 			Assert.Contains("onClick='window.top.location.href=\"http://intranet.example/\"'", Tile(html, "Intranet"));
 			Assert.Contains("onClick='window.open(\"http://wiki.example/\")'", Tile(html, "Wiki"));
 			Assert.Contains("showModalDialog({url:'http://calendar.example/', title:'Calendar'", Tile(html, "Calendar"));
+			Assert.Contains("showModalDialog({url:'http://faq.example/it\\u0027s', title:'Alice\\u0027s FAQ'", Tile(html, "Alice&#39;s FAQ"));
 			Assert.Contains("Unlinked Note", Titles(site.Get("?options=showall=1")));
 			html = site.Get("?options=popup=1%7Cpopupwidth=600%7Cpopupheight=400");
 			Assert.Contains("showModalDialog({url:'http://intranet.example/', title:'Intranet', width:'600', height:'400'", Tile(html, "Intranet"));
@@ -64,12 +65,13 @@ namespace DalsaBex.Tests
 		[Fact]
 		public void LayoutSettingsShapeTheTiles()
 		{
-			string html = site.Get("?layout=Left&columns=2&tilewidth=120&tilegap=4&hover=color:red&options=maxitems=2");
+			string html = site.Get("?layout=Left&columns=2&tilewidth=120&tilegap=4&hover=color:red&style=font-family:'Segoe%20UI'&options=maxitems=2");
 			Assert.Equal(new[] { "Intranet", "News" }, Titles(html));
 			Assert.Contains("max-width:252px", html);
 			Assert.Contains("width:110px;", Tile(html, "News"));
 			Assert.Contains("margin-right:4px", Tile(html, "News"));
 			Assert.Contains("display:inline-block;float:left;", Tile(html, "News"));
+			Assert.Contains("font-family:&#39;Segoe UI&#39;;", Tile(html, "News"));
 			Assert.Contains(".AEQLtile:hover {color:red !important;}", html);
 		}
 
@@ -106,7 +108,7 @@ namespace DalsaBex.Tests
 			Assert.Contains("Named People", titles);
 			Assert.DoesNotContain("Visitors Area", titles);
 			Assert.Contains("Visitors Area", Titles(site.Get("?options=security=0")));
-			Assert.Equal(new[] { "Intranet", "Members Area", "Staff Portal", "Named People" }, Titles(site.Get("MyLinks.aspx")));
+			Assert.Equal(new[] { "Intranet", "Members Area", "Staff Portal", "Named People", "Alice&#39;s FAQ" }, Titles(site.Get("MyLinks.aspx")));
 		}
 
 		[Fact]
@@ -134,8 +136,8 @@ namespace DalsaBex.Tests
 		[Fact]
 		public void HeaderAndFooterFillInUserAndCount()
 		{
-			string html = site.Get("?view=Top%20Five&options=header=Hi%20{username}%7Cfooter={count}%20links");
-			Assert.Contains(">Hi Alice Adams<div class=AEQLtile", html);
+			string html = site.Get("?view=Top%20Five&options=header=Hi%20{username}%20%26%20co%7Cfooter={count}%20links");
+			Assert.Contains(">Hi Alice Adams &amp; co<div class=AEQLtile", html);
 			Assert.Contains("</div>3 links</div>", html);
 		}
 
@@ -216,9 +218,9 @@ namespace DalsaBex.Tests
 		[Fact]
 		public void ErrorsNameWhatIsMissing()
 		{
-			Assert.Contains("Sharepoint List not found: <b>Nope</b>", site.Get("?list=Nope"));
-			Assert.Contains("Sharepoint View not found: Nope", site.Get("?view=Nope"));
-			Assert.Contains("Site not found:nope", site.Get("?site=nope"));
+			Assert.Contains("Sharepoint List not found: <b>R&amp;D</b>", site.Get("?list=R%26D"));
+			Assert.Contains("Sharepoint View not found: R&amp;D", site.Get("?view=R%26D"));
+			Assert.Contains("Site not found:r&amp;d", site.Get("?site=r%26d"));
 			Assert.Contains("Site not found:http://other.example/", site.Get("?site=http://other.example/"));
 			Assert.Contains("No Sharepoint List defined!", site.Get("?list="));
 		}
