@@ -574,12 +574,12 @@ namespace DalsaBex
 				return;
 			}
 			string site = _SiteName;
+			Microsoft.SharePoint.SPSite oSite = null;
+
+			bool remoteSite = false;
+			SPWeb oWebsite = null;
 			try
 			{
-				Microsoft.SharePoint.SPSite oSite = null;
-
-				bool remoteSite = false;
-				SPWeb oWebsite = null;
 				if (HttpContext.Current.Request.QueryString["site"] != null)
 				{
 					site = HttpContext.Current.Request.QueryString["site"];
@@ -1515,17 +1515,21 @@ namespace DalsaBex
 				{
 					lit = "No Sharepoint List defined!";
 				}
-				if (!string.IsNullOrEmpty(site))
-				{
-					if (remoteSite)
-						oSite.Dispose();
-					oWebsite.Dispose();
-				}
 			}
 			catch (Exception exsi)
 			{
 				lit = "<br>Site not found:" + HttpUtility.HtmlEncode(site);
 				dmp += "<li>Site not found:" + exsi.Message;
+			}
+			finally
+			{
+				if (!string.IsNullOrEmpty(site))
+				{
+					if (remoteSite && oSite != null)
+						oSite.Dispose();
+					if (oWebsite != null)
+						oWebsite.Dispose();
+				}
 			}
 		}
 
