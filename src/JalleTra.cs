@@ -945,6 +945,7 @@ namespace DalsaBex
 													dmp += "<li>Group=" + li_Group;
 												string cacheKey = "AEQL" + li_Group;
 												ArrayList al = new ArrayList();
+												bool cacheable = true;
 												if (cacheDuration == 0 || HttpContext.Current.Cache[cacheKey] == null)
 												{
 													try
@@ -960,6 +961,7 @@ namespace DalsaBex
 																if (trace)
 																	dmp += " ..is SP group with ID=" + li_User.LookupId;
 																SPGroup li_Group2 = oWebsite.SiteGroups.GetByID(li_User.LookupId);
+																cacheable = false;
 																linkSecure = oWebsite.IsCurrentUserMemberOfGroup(li_Group2.ID);
 																if (trace)
 																	dmp += " .. " + linkSecure;
@@ -1000,7 +1002,7 @@ namespace DalsaBex
 																						break;
 																				}
 																			}
-																			if (linkSecure)
+																			if (linkSecure && !useCache)
 																				break;
 																			else
 																				continue;
@@ -1046,12 +1048,12 @@ namespace DalsaBex
 																		break;
 																}
 															}
-															if (useCache)
-															{
-																HttpContext.Current.Cache.Insert(cacheKey, al, null, DateTime.Now.AddMinutes(cacheDuration), TimeSpan.Zero);
-																if (trace)
-																	dmp += "<li>Group added to cache:" + cacheKey + "/" + al.Count;
-															}
+														}
+														if (useCache && cacheable)
+														{
+															HttpContext.Current.Cache.Insert(cacheKey, al, null, DateTime.Now.AddMinutes(cacheDuration), TimeSpan.Zero);
+															if (trace)
+																dmp += "<li>Group added to cache:" + cacheKey + "/" + al.Count;
 														}
 													}
 													catch (Exception lex)

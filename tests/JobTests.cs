@@ -118,6 +118,7 @@ namespace DalsaBex.Tests
 			string html = site.Get("?cache=5&AEtrace=1");
 			Assert.Contains("fetched Group from cache:AEQL5;#Staff", html);
 			Assert.Contains("Staff Portal", Titles(html));
+			Assert.Contains("Alice&#39;s FAQ", Titles(html));
 		}
 
 		[Fact]
