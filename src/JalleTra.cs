@@ -221,7 +221,7 @@ namespace DalsaBex
 			}
 			dmp += "<li><b>OnLoad</b>";
 			SPVersion = Microsoft.SharePoint.Administration.SPFarm.Local.BuildVersion.Major;
-			string ua = HttpContext.Current.Request.UserAgent.ToLower();
+			string ua = (HttpContext.Current.Request.UserAgent ?? "").ToLower();
 			dmp += "<br>UA=" + ua;
 			if ((SPVersion == 14) && (ua.Contains("chrome/") == false) && (_Options.Contains("IE10=0") == false))
 			{
@@ -793,7 +793,7 @@ namespace DalsaBex
 						if (headerText.Contains("{username}"))
 						{
 							SPUser uu = Microsoft.SharePoint.SPContext.Current.Web.CurrentUser;
-							headerText = headerText.Replace("{username}", uu.Name);
+							headerText = headerText.Replace("{username}", uu == null ? "" : uu.Name);
 						}
 						lit += headerText;
 						string pref = Page.Request.Url.AbsoluteUri;
