@@ -1267,17 +1267,18 @@ namespace DalsaBex
 													}
 												}
 											}
+											string scriptURL = HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(linkURL));
 											if (linkDialog)
 											{
-												linkClick = " onClick=\"javascript:function tdql1(){SP.UI.ModalDialog.showModalDialog({url:'" + HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(linkURL)) + "', title:'" + HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(HttpUtility.HtmlDecode(linkTitle))) + "'" + windowSpecs + maxdl + cbModal + "})}tdql1();\"";
+												linkClick = " onClick=\"javascript:function tdql1(){SP.UI.ModalDialog.showModalDialog({url:'" + scriptURL + "', title:'" + HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(HttpUtility.HtmlDecode(linkTitle))) + "'" + windowSpecs + maxdl + cbModal + "})}tdql1();\"";
 											}
 											else if (linkNewWindow)
 											{
-												linkClick = " onClick='window.open(\"" + HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(linkURL)) + "\")'";
+												linkClick = " onClick='window.open(\"" + scriptURL + "\")'";
 											}
 											else
 											{
-												linkClick = " onClick='window.top.location.href=\"" + HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(linkURL)) + "\"'";
+												linkClick = " onClick='window.top.location.href=\"" + scriptURL + "\"'";
 											}
 										}
 										if (tileGap > 0)
