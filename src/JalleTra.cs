@@ -249,7 +249,7 @@ namespace DalsaBex
 			bool officeFabric = true;
 			bool localFabric = (Page.Request.QueryString["officefabric"] == "local");
 			string customFabricURL = "";
-			bool icoMoon = false;
+			bool materialIcons = false;
 
 			string opts = _Options;
 			if (HttpContext.Current.Request.QueryString["options"] != null)
@@ -308,7 +308,7 @@ namespace DalsaBex
 							fontAwesome = true;
 						}
 						if (customFontAwesome)
-							icoMoon = false;
+							materialIcons = false;
 						break;
 					case "faiconsize":
 						faIconSize = int.Parse(sv);
@@ -326,7 +326,7 @@ namespace DalsaBex
 						}
 						break;
 					case "materialicons":
-						icoMoon = (sv == "1");
+						materialIcons = (sv == "1");
 						break;
 					case "defaultview":
 						defaultView = sv;
@@ -419,7 +419,7 @@ namespace DalsaBex
 			{
 				CssRegistration.Register("//maxcdn.bootstrapcdn.com/font-awesome/4.7.0/css/font-awesome.min.css");
 			}
-			if (icoMoon)
+			if (materialIcons)
 			{
 				CssRegistration.Register("https://fonts.googleapis.com/icon?family=Material+Icons");
 			}
