@@ -636,7 +636,7 @@ namespace DalsaBex
 						bool hasNewCol = oList.Fields.ContainsField("Open link in new window");
 						bool hasIconCol = oList.Fields.ContainsField(iconColumn);
 						bool hasNoteCol = oList.Fields.ContainsField("Comments");
-						bool linkAsGridLocation = false;
+						bool hasLaunchBehaviorCol = false;
 						if (hasNoteCol && string.IsNullOrEmpty(notesField))
 						{
 							notesField = "Comments";
@@ -647,7 +647,7 @@ namespace DalsaBex
 						{
 							hasNoteCol = oList.Fields.ContainsField("Description");
 							notesField = "Description";
-							linkAsGridLocation = oList.Fields.ContainsField("LaunchBehavior");
+							hasLaunchBehaviorCol = oList.Fields.ContainsField("LaunchBehavior");
 						}
 						bool hasTargetCol = oList.Fields.ContainsField("Target");
 						string popupColName = "Open link in popup window";
@@ -1252,7 +1252,7 @@ namespace DalsaBex
 										{
 											if (promotedLinks)
 											{
-												if (linkAsGridLocation)
+												if (hasLaunchBehaviorCol)
 												{
 													string behavior = item["LaunchBehavior"].ToString();
 													if (trace) dmp += "<br>Launch=" + behavior;
