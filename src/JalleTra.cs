@@ -630,7 +630,7 @@ namespace DalsaBex
 						if (trace)
 							dmp += "<li>List Type=" + listType;
 						promotedLinks = (listType == 170);
-						bool isLinksList = (listType == 100);
+						bool isGenericList = (oList.BaseTemplate == SPListTemplateType.GenericList);
 						bool hasGroupCol = oList.Fields.ContainsField(groupColumn);
 						bool hasColorCol = colorFieldEnabled && oList.Fields.ContainsField(colorColumn);
 						bool hasNewCol = oList.Fields.ContainsField("Open link in new window");
@@ -724,7 +724,7 @@ namespace DalsaBex
 								uint li_itemLimit = li_LinkListView.RowLimit;
 								if (li_LinkListView.Scope == Microsoft.SharePoint.SPViewScope.Recursive || li_LinkListView.Scope == Microsoft.SharePoint.SPViewScope.FilesOnly)
 								{
-									if (listType == 103)
+									if (oList.BaseTemplate == SPListTemplateType.Links)
 									{
 										bool isLinked = false;
 										foreach (string vf in li_LinkListView.ViewFields)
@@ -886,7 +886,7 @@ namespace DalsaBex
 									{
 										linkTitle = item.Title;
 									}
-									if (isLinksList)
+									if (isGenericList)
 									{
 										linkTitle = item.Title;
 									}
