@@ -659,8 +659,8 @@ namespace DalsaBex
 						}
 						if (trace)
 							dmp += "<li>Current Locale=" + System.Globalization.CultureInfo.CurrentUICulture.LCID + "|" + li_langID;
-						string daFieldName = "Title_" + li_langID;
-						bool hasTitleCol2 = oList.Fields.ContainsField(daFieldName);
+						string localeTitleField = "Title_" + li_langID;
+						bool hasLocaleTitleCol = oList.Fields.ContainsField(localeTitleField);
 						bool editPermission = oList.DoesUserHavePermissions(Microsoft.SharePoint.SPBasePermissions.AddListItems);
 						string defaultViewUrl = oList.DefaultViewUrl;
 						string li_EditListForm = oWebsite.Url + "/" + oList.Forms[Microsoft.SharePoint.PAGETYPE.PAGE_EDITFORM].Url;
@@ -891,9 +891,9 @@ namespace DalsaBex
 										linkTitle = item.Title;
 									}
 									//check if field with language extension exists
-									if (hasTitleCol2 && null != item[daFieldName])
+									if (hasLocaleTitleCol && null != item[localeTitleField])
 									{
-										linkTitle = item[daFieldName].ToString();
+										linkTitle = item[localeTitleField].ToString();
 									}
 									linkTitle = HttpUtility.HtmlEncode(linkTitle);
 									if (linkTitle == "???")
