@@ -800,8 +800,8 @@ namespace DalsaBex
 						if (pref.Contains("?"))
 							pref = pref.Remove(pref.IndexOf("?"));
 						string pre = pref.ToLower().Replace("http://", "").Replace("https://", "");
-						string bs = System.Web.HttpContext.Current.Request.Url.PathAndQuery;
-						bs = bs.Replace("&", "%26");
+						string encodedSource = System.Web.HttpContext.Current.Request.Url.PathAndQuery;
+						encodedSource = encodedSource.Replace("&", "%26");
 						int cols = _NbrColumns;
 						if (HttpContext.Current.Request.QueryString["columns"] != null)
 						{
@@ -872,15 +872,15 @@ namespace DalsaBex
 									//check if url has title
 									if (!string.IsNullOrEmpty(linkURL) && item.Fields[urlColumn].Type == SPFieldType.URL)
 									{
-										SPFieldUrlValue lv1 = new SPFieldUrlValue(linkURL);
+										SPFieldUrlValue urlValue = new SPFieldUrlValue(linkURL);
 										if (trace)
-											dmp += "<br>URL description=" + lv1.Description;
-										linkURL = lv1.Url;
+											dmp += "<br>URL description=" + urlValue.Description;
+										linkURL = urlValue.Url;
 										if (linkURL.EndsWith("//void"))
 										{
 											linkURL = "";
 										}
-										linkTitle = lv1.Description;
+										linkTitle = urlValue.Description;
 									}
 									if (promotedLinks)
 									{
@@ -960,9 +960,9 @@ namespace DalsaBex
 															{
 																if (trace)
 																	dmp += " ..is SP group with ID=" + li_User.LookupId;
-																SPGroup li_Group2 = oWebsite.SiteGroups.GetByID(li_User.LookupId);
+																SPGroup li_SPGroup = oWebsite.SiteGroups.GetByID(li_User.LookupId);
 																cacheable = false;
-																linkSecure = oWebsite.IsCurrentUserMemberOfGroup(li_Group2.ID);
+																linkSecure = oWebsite.IsCurrentUserMemberOfGroup(li_SPGroup.ID);
 																if (trace)
 																	dmp += " .. " + linkSecure;
 																if (linkSecure)
@@ -1173,13 +1173,13 @@ namespace DalsaBex
 											try
 											{
 												Color liColor = System.Drawing.ColorTranslator.FromHtml(liBGcolor);
-												int atColor = (int)Math.Sqrt(
+												int brightness = (int)Math.Sqrt(
 												   liColor.R * liColor.R * .241 +
 												   liColor.G * liColor.G * .691 +
 												   liColor.B * liColor.B * .068);
 												if (trace)
-													dmp += "<br>BG Brightness=" + atColor;
-												if (atColor > 200) linkStyle += ";color:#444";
+													dmp += "<br>BG Brightness=" + brightness;
+												if (brightness > 200) linkStyle += ";color:#444";
 											}
 											catch (Exception ecc)
 											{
@@ -1300,36 +1300,36 @@ namespace DalsaBex
 										if (showNotes)
 											linkTooltip = "";
 										//render tile
-										string tileWidth2 = "" + tileContentWidth + "px";
+										string tileCssWidth = "" + tileContentWidth + "px";
 										if (tileWidth == 0)
-											tileWidth2 = "100%";
+											tileCssWidth = "100%";
 										if (cols > 0)
 										{
 											int cc = count % cols;
 											if (trace)
 												dmp += "<br>columncheck=" + count + "|" + cols + "|" + cc;
 										}
-										lit += "<div class=AEQLtile style='z-index:1;position:relative;padding:5px;width:" + tileWidth2 + ";height:" + tileContentHeight + "px;" + iconStyle + HttpUtility.HtmlAttributeEncode(linkStyle) + "[bgimage]'" + linkClick + " title='" + linkTooltip + "'>";
+										lit += "<div class=AEQLtile style='z-index:1;position:relative;padding:5px;width:" + tileCssWidth + ";height:" + tileContentHeight + "px;" + iconStyle + HttpUtility.HtmlAttributeEncode(linkStyle) + "[bgimage]'" + linkClick + " title='" + linkTooltip + "'>";
 										bool hasicon = false;
-										string attrNotes = "";
+										string notesStyle = "";
 										if (!string.IsNullOrEmpty(linkIcon) && iconLayout != IconLayouts.none)
 										{
-											string marl = "margin-top:" + iconGap + "px;margin-bottom:10px;";
+											string iconElementStyle = "margin-top:" + iconGap + "px;margin-bottom:10px;";
 											if (iconLayout == IconLayouts.Icon_only)
-												marl = "display:inline-block;vertical-align:middle;";
+												iconElementStyle = "display:inline-block;vertical-align:middle;";
 											else if (iconLayout == IconLayouts.Left)
-												marl = "display:inline-block;float:left;margin-left:2px;margin-right:9px;";
+												iconElementStyle = "display:inline-block;float:left;margin-left:2px;margin-right:9px;";
 											else if (iconLayout == IconLayouts.LeftCentered)
-												marl = "margin-right:8px;";
+												iconElementStyle = "margin-right:8px;";
 											if (!string.IsNullOrEmpty(iconColor))
-												marl += "color:" + iconColor + ";";
+												iconElementStyle += "color:" + iconColor + ";";
 											if (linkIcon.StartsWith("fa-"))
 											{
 												//Font Awesome
 												float ficonSize = faIconSize;
 												if (iconLayout == IconLayouts.Left || iconLayout == IconLayouts.Icon_only || iconLayout == IconLayouts.LeftCentered)
 													ficonSize = 12 + (13 * tileContentHeight / 100); // adjusts horiz layout icon size to tile size
-												lit += "<i style='" + marl + "font-size:" + ficonSize + "pt' class='fa " + linkIcon + "'></i>";
+												lit += "<i style='" + iconElementStyle + "font-size:" + ficonSize + "pt' class='fa " + linkIcon + "'></i>";
 												hasicon = true;
 											}
 											else if (linkIcon.StartsWith("ms-"))
@@ -1338,7 +1338,7 @@ namespace DalsaBex
 												float ficonSize = msIconSize;
 												if (iconLayout == IconLayouts.Left || iconLayout == IconLayouts.Icon_only || iconLayout == IconLayouts.LeftCentered)
 													ficonSize = 15 + (13 * tileContentHeight / 100); // adjusts horiz layout icon size to tile size
-												lit += "<i style='" + marl + "font-size:" + ficonSize + "px' class='ms-Icon ms-Icon--" + linkIcon.Substring(3) + "'></i>";
+												lit += "<i style='" + iconElementStyle + "font-size:" + ficonSize + "px' class='ms-Icon ms-Icon--" + linkIcon.Substring(3) + "'></i>";
 												hasicon = true;
 											}
 											else if (linkIcon == "favicon")
@@ -1352,7 +1352,7 @@ namespace DalsaBex
 												int icoheight = tileHeight - 60;
 												if (iconLayout == IconLayouts.Icon_only)
 													icoheight = tileHeight - 35;
-												lit += "<img class=AEQLimage" + iconSize + " style='" + marl + ";max-height:" + icoheight + "px' src='" + linkIcon + "'>";
+												lit += "<img class=AEQLimage" + iconSize + " style='" + iconElementStyle + ";max-height:" + icoheight + "px' src='" + linkIcon + "'>";
 												hasicon = true;
 											}
 										}
@@ -1372,7 +1372,7 @@ namespace DalsaBex
 												if (showNotes)
 												{
 													titleStyle += "position:relative;top:30%;transform:translateY(-50%);";
-													attrNotes = "position:absolute;padding-right:3px;bottom:4px;left:4px;right:4px;margin:0";
+													notesStyle = "position:absolute;padding-right:3px;bottom:4px;left:4px;right:4px;margin:0";
 												}
 												else titleStyle += "position:relative;top:50%;transform:translateY(-50%);";
 											}
@@ -1382,19 +1382,19 @@ namespace DalsaBex
 												if (horizontalLayout)
 													horizstyle = "font-weight:500;";
 												lit += "<p class=AEQLurl style='" + horizstyle + "margin:0;line-height:15px'>" + linkTitle + "</p>";
-												attrNotes = "position:absolute;left:42px;bottom:8px;margin:0";
+												notesStyle = "position:absolute;left:42px;bottom:8px;margin:0";
 											}
 											else if (iconLayout == IconLayouts.LeftCentered)
 											{
 												lit += "<span class=AEQLurl style=''>" + linkTitle + "</span>";
-												attrNotes = "position:absolute;left:4px;right:4px;bottom:6px;margin:0";
+												notesStyle = "position:absolute;left:4px;right:4px;bottom:6px;margin:0";
 											}
 											else lit += "<p class=AEQLurl style='margin-top:0;" + titleStyle + "'>" + linkTitle + "</p>";
 										}
 										lit = lit.Replace("[bgimage]", "");
 										if (showNotes && iconLayout != IconLayouts.Icon_only)
 										{
-											lit += "<p class=AEQLtip style='font-size:11px;line-height:12px;" + attrNotes + "'>" + htmlTip + "</p>";
+											lit += "<p class=AEQLtip style='font-size:11px;line-height:12px;" + notesStyle + "'>" + htmlTip + "</p>";
 										}
 										//render item edit button
 										if (addNewItem)
@@ -1404,7 +1404,7 @@ namespace DalsaBex
 												string linkEditClick = "javascript:function tdql1(){SP.UI.ModalDialog.showModalDialog({url:'" + li_EditListForm + "?ID=" + item.ID + linkAddSource + "', title:'Edit Link', dialogReturnValueCallback: function(dialogResult){SP.UI.ModalDialog.RefreshPage(dialogResult)}})}tdql1();event.stopPropagation();\"";
 												if (isSPFx)
 												{
-													linkEditClick = "addNewLink('" + li_EditListForm + "?ID=" + item.ID + "&Source=" + bs + "');event.stopPropagation();\"";
+													linkEditClick = "addNewLink('" + li_EditListForm + "?ID=" + item.ID + "&Source=" + encodedSource + "');event.stopPropagation();\"";
 												}
 												lit += "<div class=AEQLeditbutton style='line-height:13pt;position:absolute;bottom:1px;left:3px;z-index:999' onclick=\"" + linkEditClick + " title='edit link..'><span style='visibility:hidden;font-size:13pt;color:red'>&#9679;</span></div>";
 											}
@@ -1465,15 +1465,15 @@ namespace DalsaBex
 						//render container only if is tiles view
 						if (cols >= 0 & tileWidth > 0)
 						{
-							string pdgfrl = "";
+							string containerStyle = "";
 							if (tileGap == 0)
-								pdgfrl = "float:left;";
+								containerStyle = "float:left;";
 							if (horizontalLayout)
-								pdgfrl += "display:flex;padding-top:6px";
-							int mwtile = cols * (tileWidth + tileGap + 2);
+								containerStyle += "display:flex;padding-top:6px";
+							int containerMaxWidth = cols * (tileWidth + tileGap + 2);
 							if (cols == 0)
-								mwtile = 2000;
-							lit = "<div class=AEQLcontainer style='" + pdgfrl + "background:" + defaultBGcolor + ";max-width:" + mwtile + "px'>" + lit + "</div>";
+								containerMaxWidth = 2000;
+							lit = "<div class=AEQLcontainer style='" + containerStyle + "background:" + defaultBGcolor + ";max-width:" + containerMaxWidth + "px'>" + lit + "</div>";
 						}
 						if (addNewItem)
 						{
@@ -1487,7 +1487,7 @@ namespace DalsaBex
 									string onaddClick = "javascript:function tdql1(){SP.UI.ModalDialog.showModalDialog({url:'" + li_AddLinkPage + "', title:'New Link', dialogReturnValueCallback: function(dialogResult){SP.UI.ModalDialog.RefreshPage(dialogResult)}})}tdql1();\"";
 									if (isSPFx)
 									{
-										onaddClick = "addNewLink('" + li_AddLinkPage + "?Source=" + bs + "');\"";
+										onaddClick = "addNewLink('" + li_AddLinkPage + "?Source=" + encodedSource + "');\"";
 									}
 									lit += "<a class='ms-addnew' ID='idHomePageNewLink' href='#' onclick=\"" + onaddClick + ">Add link</a>";
 								}
