@@ -796,10 +796,6 @@ namespace DalsaBex
 							headerText = headerText.Replace("{username}", uu == null ? "" : uu.Name);
 						}
 						lit += headerText;
-						string pref = Page.Request.Url.AbsoluteUri;
-						if (pref.Contains("?"))
-							pref = pref.Remove(pref.IndexOf("?"));
-						string pre = pref.ToLower().Replace("http://", "").Replace("https://", "");
 						string encodedSource = System.Web.HttpContext.Current.Request.Url.PathAndQuery;
 						encodedSource = encodedSource.Replace("&", "%26");
 						int cols = _NbrColumns;
@@ -807,7 +803,7 @@ namespace DalsaBex
 						{
 							cols = int.Parse(HttpContext.Current.Request.QueryString["columns"]);
 						}
-						horizontalLayout = (cols < 1) ? true : false;
+						horizontalLayout = (cols < 1);
 						int tileGap = _TileGap;
 						if (HttpContext.Current.Request.QueryString["tilegap"] != null)
 						{
@@ -825,7 +821,7 @@ namespace DalsaBex
 						}
 						int tileContentHeight = tileHeight - 10;
 						int tileContentWidth = tileWidth - 10;
-						int iconGap = (int)tileHeight / 7;
+						int iconGap = tileHeight / 7;
 						string maxdl = "";
 						if (maximizeDialog)
 							maxdl = ",allowMaximize:true";
