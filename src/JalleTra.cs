@@ -633,7 +633,7 @@ namespace DalsaBex
 						bool isGenericList = (oList.BaseTemplate == SPListTemplateType.GenericList);
 						bool hasGroupCol = oList.Fields.ContainsField(groupColumn);
 						bool hasColorCol = colorFieldEnabled && oList.Fields.ContainsField(colorColumn);
-						bool hasNewCol = oList.Fields.ContainsField("Open link in new window");
+						bool hasNewWindowCol = oList.Fields.ContainsField("Open link in new window");
 						bool hasIconCol = oList.Fields.ContainsField(iconColumn);
 						bool hasNoteCol = oList.Fields.ContainsField("Comments");
 						bool hasLaunchBehaviorCol = false;
@@ -1207,7 +1207,7 @@ namespace DalsaBex
 										}
 										try
 										{
-											if (hasNewCol)
+											if (hasNewWindowCol)
 											{
 												if (trace) dmp += "<li>New Window Column=";
 												linkNewWindow = false;
