@@ -630,7 +630,7 @@ namespace DalsaBex
 						if (trace)
 							dmp += "<li>List Type=" + listType;
 						promotedLinks = (listType == 170);
-						bool isGenericList = (oList.BaseTemplate == SPListTemplateType.GenericList);
+						bool isGenericList = (listType == (int)SPListTemplateType.GenericList);
 						bool hasGroupCol = oList.Fields.ContainsField(groupColumn);
 						bool hasColorCol = colorFieldEnabled && oList.Fields.ContainsField(colorColumn);
 						bool hasNewWindowCol = oList.Fields.ContainsField("Open link in new window");
@@ -724,7 +724,7 @@ namespace DalsaBex
 								uint li_itemLimit = li_LinkListView.RowLimit;
 								if (li_LinkListView.Scope == Microsoft.SharePoint.SPViewScope.Recursive || li_LinkListView.Scope == Microsoft.SharePoint.SPViewScope.FilesOnly)
 								{
-									if (oList.BaseTemplate == SPListTemplateType.Links)
+									if (listType == (int)SPListTemplateType.Links)
 									{
 										bool isLinked = false;
 										foreach (string vf in li_LinkListView.ViewFields)
